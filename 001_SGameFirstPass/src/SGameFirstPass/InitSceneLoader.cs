@@ -107,6 +107,7 @@ namespace SGameFirstPass
 
         private void StartGame()
         {
+            CreateReporter();
             _loader = new GameObject("LoaderCoroutine").AddComponent<LoaderCoroutine>();
             g_init_scene_loader = this;
             DontDestroyOnLoad(gameObject);
