@@ -100,6 +100,22 @@ namespace Tests
         }
 
         [Fact]
+        public void server_manifest_failure_offers_retry_and_downloads_it_again()
+        {
+            using (var h = new Harness())
+            {
+                string manifest = Path.Combine(h.cdn_bundle_dir, InitSceneLoader.BUNDLE_MANIFEST_FILENAME);
+                File.Move(manifest, manifest + ".away");
+                h.start();
+                Assert.True(h.run_until(() => h.dialog_shows("Downloading server resource list failed")), h.log);
+                Assert.Contains("[Retry]", h.scene_.screen());
+                File.Move(manifest + ".away", manifest);
+                Assert.True(h.scene_.click("Retry"));
+                Assert.True(h.run_until(() => h.dialog_shows("Download size")), h.log);
+            }
+        }
+
+        [Fact]
         public void bad_resource_version_fails_the_patch()
         {
             using (var h = new Harness())

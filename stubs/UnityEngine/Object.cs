@@ -161,19 +161,9 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
-
         public Renderer renderer
         {
-            get { return GetComponent<Renderer>(); }
-        }
-
-        public T GetComponent<T>() where T : Component
-        {
-            return gameObject.GetComponent<T>();
+            get { return gameObject.GetComponent<Renderer>(); }
         }
     }
 
