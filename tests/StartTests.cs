@@ -15,6 +15,18 @@ namespace Tests
             return Regex.Matches(_h.log, Regex.Escape(_text)).Count;
         }
 
+        /// <summary>
+        /// Starts with storage permission not yet granted, and clicks the permission logo once it shows.
+        /// </summary>
+        private static void ask_permission(Harness _h, string _answer)
+        {
+            Environment.SetEnvironmentVariable("ANDROID_PERMISSION", _answer);
+            _h.start();
+            Assert.True(_h.run_until(() => _h.scene_.permission_logo_.activeSelf), _h.log);
+            Assert.False(_h.scene_.patch_ui_.gameObject.activeSelf);
+            Assert.True(_h.scene_.click("Permission"));
+        }
+
         [Fact]
         public void sdk_init_failure_shows_its_dialog_and_retry_initialises_again()
         {
@@ -35,11 +47,7 @@ namespace Tests
         {
             using (var h = new Harness())
             {
-                Environment.SetEnvironmentVariable("ANDROID_PERMISSION", "grant");
-                h.start();
-                Assert.True(h.run_until(() => h.scene_.permission_logo_.activeSelf), h.log);
-                Assert.False(h.scene_.patch_ui_.gameObject.activeSelf);
-                Assert.True(h.scene_.click("Permission"));
+                ask_permission(h, "grant");
                 Assert.True(h.run_until(() => h.dialog_shows("Download size")), h.log);
                 Assert.False(h.scene_.permission_logo_.activeSelf);
             }
@@ -50,10 +58,7 @@ namespace Tests
         {
             using (var h = new Harness())
             {
-                Environment.SetEnvironmentVariable("ANDROID_PERMISSION", "deny");
-                h.start();
-                Assert.True(h.run_until(() => h.scene_.permission_logo_.activeSelf), h.log);
-                h.scene_.click("Permission");
+                ask_permission(h, "deny");
                 Assert.True(h.run_until(() => h.dialog_shows("The game execution needs")), h.log);
                 Assert.Contains("[EXIT] [Retry]", h.scene_.screen());
                 h.scene_.click("Retry");
@@ -68,10 +73,7 @@ namespace Tests
         {
             using (var h = new Harness())
             {
-                Environment.SetEnvironmentVariable("ANDROID_PERMISSION", "never");
-                h.start();
-                Assert.True(h.run_until(() => h.scene_.permission_logo_.activeSelf), h.log);
-                h.scene_.click("Permission");
+                ask_permission(h, "never");
                 Assert.True(h.run_until(() => h.dialog_shows("Please go to [Settings]")), h.log);
                 Assert.Contains("[EXIT] [GO]", h.scene_.screen());
                 h.scene_.click("GO");
