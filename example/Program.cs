@@ -53,6 +53,7 @@ namespace Example
                 }
                 draw();
             });
+            Environment.Exit(0);
             return 0;
         }
     }
