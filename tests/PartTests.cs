@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -80,7 +81,13 @@ namespace Tests
             using (var h = start_parts())
             {
                 MessageBoxUI box = h.scene_.message_box_ui_;
+                InitSceneLoader.g_init_scene_loader = h.scene_.loader_;
                 var clicked = new List<string>();
+                IEnumerator routine(params object[] _args)
+                {
+                    clicked.Add("routine");
+                    yield break;
+                }
                 box.Show("one", "A", () => clicked.Add("single"));
                 Assert.True(box.SingleButton.gameObject.activeSelf);
                 Assert.False(box.OkButton.gameObject.activeSelf);
@@ -88,11 +95,15 @@ namespace Tests
                 Assert.True(h.scene_.click("A"));
                 Assert.False(box.gameObject.activeSelf);
 
+                // each dialog calls its own callback only, not one that an earlier dialog was given
+                box.Show("zero", "OK", routine, null);
+                Assert.True(h.scene_.click("OK"));
+
                 box.Show("two", "Y", "N", () => clicked.Add("ok"), () => clicked.Add("cancel"));
                 Assert.False(box.SingleButton.gameObject.activeSelf);
                 Assert.Contains("dialog: two [Y] [N]", h.scene_.screen());
                 Assert.True(h.scene_.click("N"));
-                Assert.Equal(new[] { "single", "cancel" }, clicked);
+                Assert.Equal(new[] { "single", "routine", "cancel" }, clicked);
             }
         }
 

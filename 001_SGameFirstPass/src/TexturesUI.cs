@@ -97,10 +97,10 @@ public class TexturesUI: MonoBehaviour
 
         public void Show()
         {
-            if (_isError)
+            if (_isError || !_isDone)
             {
                 // The main image is shared by all downloads and stands in for whichever one
-                // failed.
+                // failed or is still loading.
                 _mainimage.gameObject.SetActive(true);
                 _image.gameObject.SetActive(false);
             }
@@ -194,7 +194,7 @@ public class TexturesUI: MonoBehaviour
             // Counts only while waiting. StartLoadTextures resets it.
             _requestTime += Time.deltaTime;
         }
-        // The fallback is hidden here, and a failed entry reactivates it on its turn.
+        // The fallback is hidden here, and a failed or unfinished entry reactivates it on its turn.
         PatchTexture.gameObject.SetActive(false);
         _currentIdx = 0;
         while (true)

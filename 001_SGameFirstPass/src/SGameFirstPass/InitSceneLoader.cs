@@ -922,6 +922,12 @@ namespace SGameFirstPass
                 last_download_percent = download_pecent;
             }
 
+            // hand the caches of the last finished bundles to the writer threads before they stop
+            while (pending_cache_queue_.Count > 0)
+            {
+                yield return null;
+            }
+
             int left_cache_num = download_cache_num_;
             is_downloading_ = false;
             patch_ui_.play_loading_music(is_downloading_);

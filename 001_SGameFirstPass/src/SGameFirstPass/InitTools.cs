@@ -16,11 +16,13 @@ namespace SGameFirstPass
         public static string get_sd_card_path()
         {
             // Goes through the Java bridge, so it works only on an Android player; the class
-            // wrapper is disposed here, while the returned directory object is left undisposed.
+            // wrapper and the returned directory object are both disposed here.
             using (AndroidJavaClass jc = new AndroidJavaClass("android.os.Environment"))
             {
-                AndroidJavaObject jo = jc.CallStatic<AndroidJavaObject>("getExternalStorageDirectory");
-                return jo.Call<string>("getAbsolutePath");
+                using (AndroidJavaObject jo = jc.CallStatic<AndroidJavaObject>("getExternalStorageDirectory"))
+                {
+                    return jo.Call<string>("getAbsolutePath");
+                }
             }
         }
     }

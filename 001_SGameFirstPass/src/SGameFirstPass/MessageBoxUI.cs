@@ -41,6 +41,7 @@ namespace SGameFirstPass
             mOnClickCoroutine = onClickCoroutine;
             // These arguments are kept until the click and then passed to the routine.
             mOnClickCoroutineArgs = onClickCoroutineArgs;
+            mOnClick = null;
 
             Show(msgStr, buttenStr);
         }
@@ -48,6 +49,7 @@ namespace SGameFirstPass
         public void Show(string msgStr, string buttenStr, OnClickDelegate onClick)
         {
             mOnClick = onClick;
+            mOnClickCoroutine = null;
 
             Show(msgStr, buttenStr);
         }
@@ -80,6 +82,7 @@ namespace SGameFirstPass
         {
             mOnOkClick = onOkClick;
             mOnCancelClick = onCancelClick;
+            mOnClickCoroutine = null;
 
             message.text = msgStr;
 
