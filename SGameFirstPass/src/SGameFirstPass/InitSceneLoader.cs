@@ -313,11 +313,11 @@ namespace SGameFirstPass
 
         private IEnumerator confirm_wifi_download_coroutine()
         {
-            string content = string.Format((string)Messages.data["WIFI_DOWNLOAD_TIPS"],
+            string content = string.Format(Messages.data["WIFI_DOWNLOAD_TIPS"],
                     total_KB_ / 1024.0f);
             is_confirm_download_ = false;
             message_box_ui_.Show(content,
-                (string)Messages.data["CONFIRM_LABEL"],
+                Messages.data["CONFIRM_LABEL"],
                 on_non_wifi_download_confirm);
             while (!is_confirm_download_)
             {
@@ -339,7 +339,7 @@ namespace SGameFirstPass
  
             
             patch_ui_.gameObject.SetActive(true);
-            patch_ui_.set_process_text((string)Messages.data["CHECK_UPDATE"]);
+            patch_ui_.set_process_text(Messages.data["CHECK_UPDATE"]);
             textures_ui.Show(patchMode == PatchMode.MiniToPlus);
             while (!textures_ui.IsDone())
             {
@@ -395,7 +395,7 @@ namespace SGameFirstPass
 
                 File.WriteAllBytes(string.Format("{0}/{1}", InitConst.BUNDLE_PERSIST_DATA_DIR, VERSION_FILENAME), server_version_bytes_);
                 File.WriteAllBytes(string.Format("{0}/{1}", InitConst.BUNDLE_PERSIST_DATA_DIR, BUNDLE_MANIFEST_FILENAME), server_bundle_info_bytes_);
-                patch_ui_.set_process_text((string)Messages.data["UPDATE_SUCC"]);
+                patch_ui_.set_process_text(Messages.data["UPDATE_SUCC"]);
             }
 
             mark_assembly_dll_source();
@@ -413,7 +413,7 @@ namespace SGameFirstPass
 
         private IEnumerator get_local_version()
         {
-            patch_ui_.set_process_text((string)Messages.data["GETTING_LOCAL_VERSION"]);
+            patch_ui_.set_process_text(Messages.data["GETTING_LOCAL_VERSION"]);
 
             // load local version in disk first
             string disk_url = string.Format("{0}/{1}", InitConst.BUNDLE_PERSIST_DATA_DIR_URL, VERSION_FILENAME);
@@ -458,7 +458,7 @@ namespace SGameFirstPass
         private IEnumerator get_server_version()
         {
 
-            patch_ui_.set_process_text((string)Messages.data["GETTING_SERVER_VERSION"]);
+            patch_ui_.set_process_text(Messages.data["GETTING_SERVER_VERSION"]);
             string version_url = string.Format("{0}/{1}", bundleLoadUrl, VERSION_FILENAME);
 
             var _type = typeof(Version);
@@ -512,13 +512,13 @@ namespace SGameFirstPass
             }
 
             patch_ui_.set_version_text(string.Format("{0} V{1}.{2}",
-                (string)Messages.data["VERSION"], server_version_.engine, server_version_.bundle));
+                Messages.data["VERSION"], server_version_.engine, server_version_.bundle));
             return local_version_.bundle < server_version_.bundle;
         }
 
         private IEnumerator load_local_bundle_info()
         {
-            patch_ui_.set_process_text((string)Messages.data["GETTING_LOCAL_BUNDLE_LIST"]);
+            patch_ui_.set_process_text(Messages.data["GETTING_LOCAL_BUNDLE_LIST"]);
 
             // load package bundle info
             string package_url = string.Format("{0}/{1}", InitConst.BUNDLE_STREAMING_DATA_DIR_URL, BUNDLE_MANIFEST_FILENAME);
@@ -557,11 +557,11 @@ namespace SGameFirstPass
 
         private IEnumerator download_server_bundle_info()
         {
-            patch_ui_.set_process_text((string)Messages.data["GETTING_SERVER_BUNDLE_LIST"]);
+            patch_ui_.set_process_text(Messages.data["GETTING_SERVER_BUNDLE_LIST"]);
             string bundle_url = string.Format("{0}/{1}", bundleLoadUrl, BUNDLE_MANIFEST_FILENAME);
             MyWWW www = new MyWWW();
             yield return _loader.StartCoroutine(www.download_obj(bundle_url, typeof(AssetBundleInfoRuntime), true,
-                (string)Messages.data["GET_SERVER_BUNDLE_LIST_FAILED"]));
+                Messages.data["GET_SERVER_BUNDLE_LIST_FAILED"]));
             g_server_bundle_info = www.obj_ as AssetBundleInfoRuntime;
             if (g_server_bundle_info == null)
             {
@@ -732,7 +732,7 @@ namespace SGameFirstPass
         private IEnumerator compute_bundles_to_download()
         {
 
-            patch_ui_.set_process_text((string)Messages.data["COMPUTE_BUNDLES_TO_DOWNLOAD"]);
+            patch_ui_.set_process_text(Messages.data["COMPUTE_BUNDLES_TO_DOWNLOAD"]);
             yield return new WaitForEndOfFrame();
             yield return new WaitForEndOfFrame();
 
@@ -827,7 +827,7 @@ namespace SGameFirstPass
             }
 
             int total_bundle_num = download_items_.Count;
-            patch_ui_.set_total_size_in_mb(string.Format("{0} {1:0.0}M", (string)Messages.data["TOTAL"],
+            patch_ui_.set_total_size_in_mb(string.Format("{0} {1:0.0}M", Messages.data["TOTAL"],
                 total_KB_ / 1024.0f));
 
             // key is coroutine index, value is downloading KB now
@@ -909,12 +909,12 @@ namespace SGameFirstPass
 
                 if (downloaded_KB < last_downloaded_KB)        //下载剩于速度更新
                 {
-                    patch_ui_.set_process_text(string.Format("{0} {1:0.0}KB/s ({2:0.0}M {3:0.0}%)", (string)Messages.data["UPDATING"],
+                    patch_ui_.set_process_text(string.Format("{0} {1:0.0}KB/s ({2:0.0}M {3:0.0}%)", Messages.data["UPDATING"],
                         download_speed, last_downloaded_KB / 1024.0f, last_downloaded_KB * 100 / total_KB_));
                 }
                 else
                 {
-                    patch_ui_.set_process_text(string.Format("{0} {1:0.0}KB/s ({2:0.0}M {3:0.0}%)", (string)Messages.data["UPDATING"],
+                    patch_ui_.set_process_text(string.Format("{0} {1:0.0}KB/s ({2:0.0}M {3:0.0}%)", Messages.data["UPDATING"],
                         download_speed, downloaded_KB / 1024.0f, downloaded_KB * 100 / total_KB_));
                 }
 
@@ -987,7 +987,7 @@ namespace SGameFirstPass
             bool is_equal = md5.Equals(downloaded_md5, StringComparison.CurrentCultureIgnoreCase);
             if (!is_equal)
             {
-                message_box_ui_.Show((string)Messages.data["BUNDLE_MD5_INVALID"],
+                message_box_ui_.Show(Messages.data["BUNDLE_MD5_INVALID"],
                     "OK",
                     restart_app_coroutine,
                     null);
@@ -1229,12 +1229,12 @@ namespace SGameFirstPass
                 version.engine, version.bundle));
             if (g_bundle_version == 0)
             {
-                patch_ui_.set_version_text(string.Format("{0} {1}", (string)Messages.data["VERSION"],
-                    (string)Messages.data["LOCAL_TEST_BUNDLE"]));
+                patch_ui_.set_version_text(string.Format("{0} {1}", Messages.data["VERSION"],
+                    Messages.data["LOCAL_TEST_BUNDLE"]));
             }
             else
             {
-                patch_ui_.set_version_text(string.Format("{0} V{1}.{2}", (string)Messages.data["VERSION"],
+                patch_ui_.set_version_text(string.Format("{0} V{1}.{2}", Messages.data["VERSION"],
                     g_engine_version, g_bundle_version));
             }
 
@@ -1247,35 +1247,35 @@ namespace SGameFirstPass
             switch (_code)
             {
                 case PatchErrorCode.ERROR_NETWORK:
-                    message_box_ui_.Show((string)Messages.data["NETWORK_ERROR"],
-                                    (string)Messages.data["ERROR_PERMISSION_EXIT"],
-                                    (string)Messages.data["CLICK_RETRY"],
+                    message_box_ui_.Show(Messages.data["NETWORK_ERROR"],
+                                    Messages.data["ERROR_PERMISSION_EXIT"],
+                                    Messages.data["CLICK_RETRY"],
                                     ExitGame,
                                     TryConnectServer);
                     break;
                 case PatchErrorCode.ERROR_ENGINE_VERSION_OUT_OF_DATE:
-                    patch_ui_.set_process_text(string.Format("{0}: {1}", (string)Messages.data["UPDATE_FAILED"],
-                        (string)Messages.data["PACKAGE_OUT_OF_DATE"]));
+                    patch_ui_.set_process_text(string.Format("{0}: {1}", Messages.data["UPDATE_FAILED"],
+                        Messages.data["PACKAGE_OUT_OF_DATE"]));
                     break;
                 case PatchErrorCode.ERROR_PACKAGE_INVALID:
-                    patch_ui_.set_process_text(string.Format("{0}: {1}", (string)Messages.data["UPDATE_FAILED"],
-                        (string)Messages.data["PACKAGE_INVALID"]));
+                    patch_ui_.set_process_text(string.Format("{0}: {1}", Messages.data["UPDATE_FAILED"],
+                        Messages.data["PACKAGE_INVALID"]));
                     break;
                 case PatchErrorCode.ERROR_VERSION:
-                    patch_ui_.set_process_text(string.Format("{0}: {1}", (string)Messages.data["UPDATE_FAILED"],
-                        (string)Messages.data["GET_VERSION_ERROR"]));
+                    patch_ui_.set_process_text(string.Format("{0}: {1}", Messages.data["UPDATE_FAILED"],
+                        Messages.data["GET_VERSION_ERROR"]));
                     break;
                 case PatchErrorCode.ERROR_CDN_URL:
-                    patch_ui_.set_process_text(string.Format("{0}: {1}", (string)Messages.data["UPDATE_FAILED"],
-                        (string)Messages.data["ERROR_CDN_URL"]));
+                    patch_ui_.set_process_text(string.Format("{0}: {1}", Messages.data["UPDATE_FAILED"],
+                        Messages.data["ERROR_CDN_URL"]));
                     break;
                 case PatchErrorCode.ERROR_UNKNOWN:
-                    patch_ui_.set_process_text(string.Format("{0}: {1}", (string)Messages.data["UPDATE_FAILED"],
-                        (string)Messages.data["UNKNOWN_ERROR"]));
+                    patch_ui_.set_process_text(string.Format("{0}: {1}", Messages.data["UPDATE_FAILED"],
+                        Messages.data["UNKNOWN_ERROR"]));
                     break;
                 default:
-                    patch_ui_.set_process_text(string.Format("{0}: {1}", (string)Messages.data["UPDATE_FAILED"],
-                        (string)Messages.data["UNKNOWN_ERROR"]));
+                    patch_ui_.set_process_text(string.Format("{0}: {1}", Messages.data["UPDATE_FAILED"],
+                        Messages.data["UNKNOWN_ERROR"]));
                     break;
             }
             is_patch_failed_ = true;
@@ -1407,8 +1407,8 @@ namespace SGameFirstPass
         /// </summary>
         private void OnInitFail()
         {
-            message_box_ui_.Show((string)Messages.data["INIT_FAIL"],
-                                    (string)Messages.data["CLICK_RETRY"],
+            message_box_ui_.Show(Messages.data["INIT_FAIL"],
+                                    Messages.data["CLICK_RETRY"],
                                     CallInitSdk);
         }
 
@@ -1421,9 +1421,9 @@ namespace SGameFirstPass
         private void OnPermissionFail()
         {
             logReport(EMA_SDK_AUTH_REJECT, string.Empty, string.Empty, string.Empty);
-            message_box_ui_.Show((string)Messages.data["ERROR_PERMISSION_FAIL"],
-                                    (string)Messages.data["ERROR_PERMISSION_EXIT"],
-                                    (string)Messages.data["CLICK_RETRY"],
+            message_box_ui_.Show(Messages.data["ERROR_PERMISSION_FAIL"],
+                                    Messages.data["ERROR_PERMISSION_EXIT"],
+                                    Messages.data["CLICK_RETRY"],
                                     ExitGame,
                                     CallPermission);
         }
@@ -1431,9 +1431,9 @@ namespace SGameFirstPass
         private void OnPermissionReject()
         {
             logReport(EMA_SDK_AUTH_NOTNOTICE, string.Empty, string.Empty, string.Empty);
-            message_box_ui_.Show((string)Messages.data["ERROR_PERMISSION_SETTING"],
-                                    (string)Messages.data["ERROR_PERMISSION_EXIT"],
-                                    (string)Messages.data["ERROR_PERMISSION_SETTING_GO"],
+            message_box_ui_.Show(Messages.data["ERROR_PERMISSION_SETTING"],
+                                    Messages.data["ERROR_PERMISSION_EXIT"],
+                                    Messages.data["ERROR_PERMISSION_SETTING_GO"],
                                     ExitGame,
                                     CallGoSetting);
         }

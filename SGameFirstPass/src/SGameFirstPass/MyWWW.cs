@@ -37,7 +37,7 @@ namespace SGameFirstPass
 
                 Debug.Log(string.Format("[MyWWW](download_obj) url: {0} failed: {1}", _url, www_.error));
                 is_retry_clicked_ = false;
-                InitSceneLoader.g_init_scene_loader.message_box_ui_.Show(_message, (string)Messages.data["CLICK_RETRY"], on_retry_click);
+                InitSceneLoader.g_init_scene_loader.message_box_ui_.Show(_message, Messages.data["CLICK_RETRY"], on_retry_click);
                 while (!is_retry_clicked_)
                 {
                     yield return null;
