@@ -90,9 +90,9 @@ namespace SGameFirstPass
 
         private void Awake()
         {
-            using (AndroidJavaClass _c = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
-                using (AndroidJavaObject jo = _c.GetStatic<AndroidJavaObject>("currentActivity"))
+                using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
                 {
                     jo.Call("ClosebgView");
                 }
@@ -152,10 +152,10 @@ namespace SGameFirstPass
             }
 
             string content = File.ReadAllText(filePath);
-            int perf = 0;
-            int.TryParse(content, out perf);
-            File.WriteAllText(filePath, perf.ToString());
-            return perf;
+            int pref = 0;
+            int.TryParse(content, out pref);
+            File.WriteAllText(filePath, pref.ToString());
+            return pref;
         }
 
         static void SetFilePref(int value)
@@ -461,20 +461,19 @@ namespace SGameFirstPass
             patch_ui_.set_process_text(Messages.data["GETTING_SERVER_VERSION"]);
             string version_url = string.Format("{0}/{1}", bundleLoadUrl, VERSION_FILENAME);
 
-            var _type = typeof(Version);
-            var www_ = new WWW(version_url);
-            yield return www_;
-            if (www_.error != null)
+            var www = new WWW(version_url);
+            yield return www;
+            if (www.error != null)
             {
                 Debug.Log("[InitSceneLoader](get_server_version) www_ server version failed");
                 patch_failed(PatchErrorCode.ERROR_NETWORK);
                 yield break;
             }
-            AssetBundle asset_bundle = www_.assetBundle;
+            AssetBundle asset_bundle = www.assetBundle;
             if (asset_bundle == null)
             {
                 Debug.LogError(string.Format("[InitSceneLoader](get_server_version) assetBundle is null, url: {0}, type: {1}",
-                    version_url, _type));
+                    version_url, typeof(Version)));
                 patch_failed(PatchErrorCode.ERROR_NETWORK);
                 yield break;
             }
@@ -490,7 +489,7 @@ namespace SGameFirstPass
                 yield break;
             }
 
-            server_version_bytes_ = www_.bytes;
+            server_version_bytes_ = www.bytes;
             g_engine_version = server_version_.engine;
             g_bundle_version = server_version_.bundle;
 
@@ -765,7 +764,6 @@ namespace SGameFirstPass
                 {
                     var cache = download_cache_queue_.Dequeue();
                     cache.flush(bundles_md5_dic_);
-                    cache = null;
                 }
             }
         }
@@ -882,12 +880,12 @@ namespace SGameFirstPass
                     timeout_count_ = 0;
                 }
 
-                float download_pecent = downloaded_KB / total_KB_;
-                if (download_pecent < last_download_percent)
+                float download_percent = downloaded_KB / total_KB_;
+                if (download_percent < last_download_percent)
                 {
-                    download_pecent = last_download_percent;
+                    download_percent = last_download_percent;
                 }
-                patch_ui_.set_process(download_pecent);
+                patch_ui_.set_process(download_percent);
 
                 if (count % 5 == 0)
                 {
@@ -919,7 +917,7 @@ namespace SGameFirstPass
                 }
 
                 last_downloaded_KB = downloaded_KB;
-                last_download_percent = download_pecent;
+                last_download_percent = download_percent;
             }
 
             // hand the caches of the last finished bundles to the writer threads before they stop
@@ -975,8 +973,8 @@ namespace SGameFirstPass
         {
             string md5 = _item.md5_;
 
-            MD5 m0 = MD5.Create();
-            var bytes = m0.ComputeHash(_www.bytes);
+            MD5 md5_hasher = MD5.Create();
+            var bytes = md5_hasher.ComputeHash(_www.bytes);
             var md5_builder = new StringBuilder();
             for (var i = 0; i < bytes.Length; i++)
             {
@@ -1157,10 +1155,7 @@ namespace SGameFirstPass
         {
             if (patchMode == PatchMode.MiniToPlus)
             {
-                if (patchMode == PatchMode.MiniToPlus)
-                {
-                    logReport(DOWNLOAD_FINISHED_PACK2, string.Empty, string.Empty, string.Empty);
-                }
+                logReport(DOWNLOAD_FINISHED_PACK2, string.Empty, string.Empty, string.Empty);
 
                 SetFilePref(2);
                 patchMode = PatchMode.PlusLoad;

@@ -97,7 +97,7 @@ namespace SGameFirstPass
             OkButtonText.text = buttenYesStr;
 
             CancelButtonText.enabled = true;
-            CancelButtonText.text = buttenNoStr; ;
+            CancelButtonText.text = buttenNoStr;
 
 
             this.gameObject.SetActive(true);

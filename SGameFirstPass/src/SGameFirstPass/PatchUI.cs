@@ -32,9 +32,9 @@ namespace SGameFirstPass
         public Text textProcess;
 
         private Material mat_progress_effect_1_;
-        private Material mat_proress_effect_2_;
-        private Material mat_proress_effect_3_;
-        private Material mat_progess_effect_4_;
+        private Material mat_progress_effect_2_;
+        private Material mat_progress_effect_3_;
+        private Material mat_progress_effect_4_;
 
         private float current_process_;
 
@@ -74,9 +74,9 @@ namespace SGameFirstPass
             // Needs Start to have run first, because the materials and the property id are
             // assigned there.
             mat_progress_effect_1_.SetFloat(shader_proper_id_progress_, current_process_);
-            mat_proress_effect_2_.SetFloat(shader_proper_id_progress_, current_process_);
-            mat_proress_effect_3_.SetFloat(shader_proper_id_progress_, current_process_);
-            mat_progess_effect_4_.SetFloat(shader_proper_id_progress_, current_process_);
+            mat_progress_effect_2_.SetFloat(shader_proper_id_progress_, current_process_);
+            mat_progress_effect_3_.SetFloat(shader_proper_id_progress_, current_process_);
+            mat_progress_effect_4_.SetFloat(shader_proper_id_progress_, current_process_);
 
             update_tips();
 
@@ -143,9 +143,9 @@ namespace SGameFirstPass
             // Reading .material gives each renderer its own material instance, so _Progress
             // changes only these renderers.
             mat_progress_effect_1_ = meshProgressEffect.material;
-            mat_proress_effect_2_ = psProgressEffect.renderer.material;
-            mat_proress_effect_3_ = psProgressEffect2.renderer.material;
-            mat_progess_effect_4_ = meshProgess.material;
+            mat_progress_effect_2_ = psProgressEffect.renderer.material;
+            mat_progress_effect_3_ = psProgressEffect2.renderer.material;
+            mat_progress_effect_4_ = meshProgess.material;
 
             // All four materials are driven through the float property named _Progress.
             shader_proper_id_progress_ = Shader.PropertyToID("_Progress");
